@@ -63,12 +63,14 @@ public class IndicatorController : MonoBehaviour
     {
         OnIndicatorShown += ApplyDynamicHighlight;
         OnIndicatorHidden += RemoveDynamicHighlight;
+        PickableObject.OnAnyItemPickedUp += HandleAnyItemPickedUp;
     }
 
     private void OnDisable()
     {
         OnIndicatorShown -= ApplyDynamicHighlight;
         OnIndicatorHidden -= RemoveDynamicHighlight;
+        PickableObject.OnAnyItemPickedUp -= HandleAnyItemPickedUp;
     }
 
     private void Start()

@@ -1,5 +1,21 @@
 using UnityEngine;
 
+public enum ItemType
+{
+    Material,    // stacks up to maxStackAmount
+    Equipment,   // one unit per slot
+}
+
+public enum ToolType
+{
+    None,
+    Axe,
+    Pickaxe,
+    Hammer,
+    Sword,
+    Sickle,
+}
+
 /// <summary>
 /// Represents the logical identity and metadata of an item. Inherits from ScriptableObject and holds static
 /// properties such as item name, icon, item type, attack animation triggers, collider activation delays, stack limits, 

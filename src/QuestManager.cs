@@ -6,7 +6,7 @@ using UnityEngine;
 /// Central quest progression service. Attach to a dedicated manager GameObject in the
 /// main menu / persistent scene — keeps itself in DDOL.
 ///
-/// Event-driven backbone: ReportItemAdded, ReportArea, ReportBuild.
+/// Event-driven backbone: ReportItemAdded, ReportArea, ReportKill, ReportBuild.
 /// Auto-wires in OnEnable to PickableObject.OnAnyItemPickedUp — no manual integration
 /// with PlayerInventory required.
 /// </summary>
@@ -154,6 +154,16 @@ public class QuestManager : MonoBehaviour
     }
 
     /// <summary>
+    /// Kill progress: an enemy's QuestKillReporter saw its HealthSystem die. Increments the first
+    /// incomplete in-order Kill objective whose targetId matches enemyId.
+    /// </summary>
+    public void ReportKill(string enemyId)
+    {
+        if (string.IsNullOrEmpty(enemyId)) return;
+        DispatchProgress((q, s, i) => TryApplyKill(q, s, i, enemyId));
+    }
+
+    /// <summary>
     /// Build progress: PlacementController committed a building. Increments the first
     /// incomplete in-order Build objective whose targetId matches buildingId
     /// (= BuildingData.buildingId on the committed BuildableObject). placedObject reserved
@@ -250,6 +260,38 @@ public class QuestManager : MonoBehaviour
         if (debugLogs)
             Debug.Log($"[QuestManager] '{quest.displayName}' obj[{objIndex}] '{obj.displayLabel}' " +
                 $"{next}/{required} (reached area '{areaId}').", this);
+        RaiseObjectiveProgressed(quest, objIndex, next, required);
+
+        if (quest.objectivesInOrder && state.IsObjectiveCompleted(objIndex))
+        {
+            while (state.CurrentObjectiveIndex < quest.objectives.Count
+                   && state.IsObjectiveCompleted(state.CurrentObjectiveIndex))
+            {
+                state.CurrentObjectiveIndex++;
+            }
+        }
+        return true;
+    }
+
+    private bool TryApplyKill(QuestData quest, QuestState state, int objIndex, string enemyId)
+    {
+        if (objIndex < 0 || objIndex >= quest.objectives.Count) return false;
+        var obj = quest.objectives[objIndex];
+        if (obj == null) return false;
+        if (obj.type != ObjectiveType.Kill) return false;
+        if (obj.targetId != enemyId) return false;
+        if (state.IsObjectiveCompleted(objIndex)) return false;
+
+        int required = Mathf.Max(1, obj.requiredAmount);
+        int prev = state.GetProgress(objIndex);
+        int next = Mathf.Min(required, prev + 1);
+        if (next == prev) return false;
+
+        state.SetProgress(objIndex, next);
+
+        if (debugLogs)
+            Debug.Log($"[QuestManager] '{quest.displayName}' obj[{objIndex}] '{obj.displayLabel}' " +
+                $"{next}/{required} (killed '{enemyId}').", this);
         RaiseObjectiveProgressed(quest, objIndex, next, required);
 
         if (quest.objectivesInOrder && state.IsObjectiveCompleted(objIndex))

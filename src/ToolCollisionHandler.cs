@@ -3,9 +3,12 @@ using UnityEngine.Serialization;
 
 // Wires the tool's trigger collider to harvestable objects.
 // Routing:
-//   If useNewRouting AND the equipped item defines a ToolType, and the
+//   Path 1: if useNewRouting AND the equipped item defines a ToolType, and the
 //   entered object carries a Stone3DMeshChanger that accepts that
 //   ToolType, harvest via Stone3DMeshChanger.MineStone().
+//   Path 2 (legacy): with useNewRouting OFF or an equipped ToolType.None, an
+//   object tagged "stone" entered while hotbar slot 0 is selected is
+//   harvested via its Stone3DMeshChanger.MineStone().
 // On a successful hit, latch toolCollider.enabled = false so a single swing
 // damages once.
 [RequireComponent(typeof(Collider))]
@@ -79,6 +82,21 @@ public class ToolCollisionHandler : MonoBehaviour
             // A rejected or non-stone entry leaves the collider enabled, so the same swing can
             // still hit a stone afterwards.
             return;
+        }
+
+        // ---- Routing Path 2: legacy 'stone' tag + slot-0 check --------
+        if (other.CompareTag("stone") && hm != null && hm.GetSelectedIndex() == 0)
+        {
+            Stone3DMeshChanger stone = other.GetComponentInParent<Stone3DMeshChanger>();
+            if (stone != null)
+            {
+                if (debugMiningLogs)
+                {
+                    Debug.Log($"[ToolCol] Legacy -> MineStone() on '{stone.name}'", stone);
+                }
+                stone.MineStone();
+                toolCollider.enabled = false;
+            }
         }
     }
 }

@@ -1,0 +1,28 @@
+// Stand-in for Unity (not Unity): a timeline that only counts time while it plays.
+using System;
+
+namespace UnityEngine.Playables
+{
+    public class PlayableDirector : MonoBehaviour
+    {
+        [NonSerialized] bool playing;
+        public double duration, time;
+        public event Action<PlayableDirector> stopped;
+
+        public void Play() => playing = true;
+
+        public void Stop()
+        {
+            playing = false;
+            time = 0;
+            stopped?.Invoke(this);
+        }
+
+        void Update()
+        {
+            if (!playing) return;
+            time += Time.deltaTime;
+            if (time >= duration) Stop();
+        }
+    }
+}
