@@ -5,7 +5,7 @@ using static Scenes;
 public class PickUpTests : WorldTest
 {
     [Fact]
-    public void PickUp_AddsToInventoryReportsWhatFittedAndIsGone()
+    public void PickUp()
     {
         ItemData wood = Item("Wood", ItemType.Material, 4);
         InventoryManager inventory = Inventory(1, 2, Canvas().transform);
@@ -29,7 +29,7 @@ public class PickUpTests : WorldTest
     }
 
     [Fact]
-    public void PickUp_WithoutItemDataLogsAnError()
+    public void PickUpWithoutItemDataLogsAnError()
     {
         Inventory(1, 1, Canvas().transform);
         Host.Frame();
