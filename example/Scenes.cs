@@ -189,6 +189,29 @@ public static class Scenes
         return go.GetComponent<FirstPersonController>();
     }
 
+    /// <summary>A quest panel with its name, description, objective, progress and completion texts.</summary>
+    public static QuestPanelUI QuestPanel(Action<QuestPanelUI> wire = null) => Build("QuestPanel", g =>
+    {
+        QuestPanelUI panel = g.AddComponent<QuestPanelUI>();
+        panel.panelRoot = UiChild(g, "Root");
+        panel.questNameText = Text<TextMeshProUGUI>(panel.panelRoot, "QuestName");
+        panel.questDescriptionText = Text<TextMeshProUGUI>(panel.panelRoot, "Description");
+        panel.objectiveLabelText = Text<TextMeshProUGUI>(panel.panelRoot, "Objective");
+        panel.objectiveProgressText = Text<TextMeshProUGUI>(panel.panelRoot, "Progress");
+        panel.completionText = Text<TextMeshProUGUI>(panel.panelRoot, "Completion");
+        wire?.Invoke(panel);
+    }).GetComponent<QuestPanelUI>();
+
+    /// <summary>The pick-up indicator with its marker, and its popup on the canvas.</summary>
+    public static IndicatorController Indicator(GameObject canvas) => Build("Indicator", g =>
+    {
+        IndicatorController ic = g.AddComponent<IndicatorController>();
+        ic.indicatorVisual = UiChild(g, "Marker");
+        ic.pickupFeedbackVisual = UiChild(canvas, "PickupPopup");
+        ic.pickupFeedbackIcon = UiChild(ic.pickupFeedbackVisual, "Icon").AddComponent<Image>();
+        ic.pickupFeedbackText = Text<TextMeshProUGUI>(ic.pickupFeedbackVisual, "Label");
+    }).GetComponent<IndicatorController>();
+
     /// <summary>Build settings: the two scenes that the game loads by name.</summary>
     public static void Register()
     {
@@ -226,26 +249,10 @@ public static class Scenes
         InventoryManager inventory = Inventory(3, 5, canvas.transform);
         Hotbar(3, 9, canvas.transform);
 
-        Build("QuestPanel", g =>
-        {
-            QuestPanelUI panel = g.AddComponent<QuestPanelUI>();
-            panel.panelRoot = UiChild(canvas, "QuestPanelRoot");
-            panel.questNameText = Text<TextMeshProUGUI>(panel.panelRoot, "QuestName");
-            panel.questDescriptionText = Text<TextMeshProUGUI>(panel.panelRoot, "Description");
-            panel.objectiveLabelText = Text<TextMeshProUGUI>(panel.panelRoot, "Objective");
-            panel.objectiveProgressText = Text<TextMeshProUGUI>(panel.panelRoot, "Progress");
-            panel.completionText = Text<TextMeshProUGUI>(panel.panelRoot, "Completion");
-        });
+        QuestPanel();
         Build("LevelQuestRunner", g => g.AddComponent<LevelQuestRunner>().quests.Add(quest));
 
-        IndicatorController indicator = Build("Indicator", g =>
-        {
-            IndicatorController ic = g.AddComponent<IndicatorController>();
-            ic.indicatorVisual = UiChild(g, "Marker");
-            ic.pickupFeedbackVisual = UiChild(canvas, "PickupPopup");
-            ic.pickupFeedbackIcon = UiChild(ic.pickupFeedbackVisual, "Icon").AddComponent<Image>();
-            ic.pickupFeedbackText = Text<TextMeshProUGUI>(ic.pickupFeedbackVisual, "Label");
-        }).GetComponent<IndicatorController>();
+        IndicatorController indicator = Indicator(canvas);
 
         FirstPersonController player = Player(new Vector3(0f, 1f, 0f), inventory, g =>
         {

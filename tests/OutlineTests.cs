@@ -73,14 +73,7 @@ public class OutlineTests : WorldTest
     public void IndicatorAndPickupPopup()
     {
         GameObject canvas = Canvas();
-        IndicatorController ic = Build("Indicator", g =>
-        {
-            var c = g.AddComponent<IndicatorController>();
-            c.indicatorVisual = UiChild(g, "Marker");
-            c.pickupFeedbackVisual = UiChild(canvas, "Popup");
-            c.pickupFeedbackIcon = UiChild(c.pickupFeedbackVisual, "Icon").AddComponent<Image>();
-            c.pickupFeedbackText = Text<TextMeshProUGUI>(c.pickupFeedbackVisual, "Label");
-        }).GetComponent<IndicatorController>();
+        IndicatorController ic = Indicator(canvas);
         InventoryManager inventory = null;
         World(canvas, g =>
         {

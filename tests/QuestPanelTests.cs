@@ -9,17 +9,6 @@ using static Scenes;
 
 public class QuestPanelTests : WorldTest
 {
-    static QuestPanelUI Panel(Action<QuestPanelUI> wire = null) => Build("QuestPanel", g =>
-    {
-        QuestPanelUI p = g.AddComponent<QuestPanelUI>();
-        p.panelRoot = UiChild(g, "Root");
-        p.questNameText = Text<TextMeshProUGUI>(p.panelRoot, "Name");
-        p.questDescriptionText = Text<TextMeshProUGUI>(p.panelRoot, "Description");
-        p.objectiveLabelText = Text<TextMeshProUGUI>(p.panelRoot, "Objective");
-        p.objectiveProgressText = Text<TextMeshProUGUI>(p.panelRoot, "Progress");
-        p.completionText = Text<TextMeshProUGUI>(p.panelRoot, "Completion");
-        wire?.Invoke(p);
-    }).GetComponent<QuestPanelUI>();
 
     static QuestData WolfQuest(int amount)
     {
@@ -36,7 +25,7 @@ public class QuestPanelTests : WorldTest
     public void QuestPanel()
     {
         QuestManager qm = Manager();
-        QuestPanelUI p = Panel(x => x.completionMessage = "Well done!");
+        QuestPanelUI p = Scenes.QuestPanel(x => x.completionMessage = "Well done!");
         Host.Frame();
         Assert.False(p.panelRoot.activeSelf);
 
@@ -59,11 +48,11 @@ public class QuestPanelTests : WorldTest
         var panels = new List<QuestPanelUI>();
         Host.RegisterScene("Cave_CINEMATIC", () =>
         {
-            panels.Add(Panel()); // keyword, any case: hidden
-            panels.Add(Panel(p => p.hideQuestUIInCinematicScenes = false)); // keyword test off: shown
-            panels.Add(Panel(p => { p.hideQuestUIInCinematicScenes = false; p.hideQuestUIInScenes.Add("cave_cinematic"); })); // listed: hidden
-            panels.Add(Panel(p => { p.hideQuestUIInCinematicScenes = false; p.hideQuestUIInScenes.Add("Cave"); })); // exact names only: shown
-            panels.Add(Panel(p => p.cinematicSceneKeyword = "")); // an empty keyword matches nothing: shown
+            panels.Add(Scenes.QuestPanel()); // keyword, any case: hidden
+            panels.Add(Scenes.QuestPanel(p => p.hideQuestUIInCinematicScenes = false)); // keyword test off: shown
+            panels.Add(Scenes.QuestPanel(p => { p.hideQuestUIInCinematicScenes = false; p.hideQuestUIInScenes.Add("cave_cinematic"); })); // listed: hidden
+            panels.Add(Scenes.QuestPanel(p => { p.hideQuestUIInCinematicScenes = false; p.hideQuestUIInScenes.Add("Cave"); })); // exact names only: shown
+            panels.Add(Scenes.QuestPanel(p => p.cinematicSceneKeyword = "")); // an empty keyword matches nothing: shown
         });
         SceneManager.LoadScene("Cave_CINEMATIC");
         Host.Frame();
