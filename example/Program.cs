@@ -24,8 +24,8 @@ public static class Program
         Host.Frame();
         Say($"Play clicked; scene loaded: {SceneManager.GetActiveScene().name}");
         Host.Frames(5);
-        Say($"Quest panel: {Find<QuestPanelUI>().questNameText.text} -- {Find<QuestPanelUI>().objectiveLabelText.text} " +
-            Find<QuestPanelUI>().objectiveProgressText.text);
+        QuestPanelUI panel = Find<QuestPanelUI>();
+        Say($"Quest panel: {panel.questNameText.text} -- {panel.objectiveLabelText.text} {panel.objectiveProgressText.text}");
 
         // Turn right 90 degrees and look down at the wood lying on the ground.
         Host.SetAxis("Mouse X", 9f);
@@ -43,7 +43,6 @@ public static class Program
         Say($"Pressed E; inventory slot 0 holds {slot.Amount} {slot.Item?.itemName}");
         IndicatorController indicator = Find<IndicatorController>();
         Say($"Pick-up popup ({(indicator.pickupFeedbackVisual.activeSelf ? "shown" : "hidden")}): {indicator.pickupFeedbackText.text}");
-        QuestPanelUI panel = Find<QuestPanelUI>();
         Say($"Quest panel: {panel.objectiveLabelText.text} {panel.objectiveProgressText.text} -- {panel.completionText.text}");
 
         Host.Seconds(2.5f);
