@@ -6,7 +6,8 @@ namespace UnityEngine.Playables
     public class PlayableDirector : MonoBehaviour
     {
         [NonSerialized] bool playing;
-        public double duration, time;
+        [NonSerialized] double time;
+        public double duration;
         public event Action<PlayableDirector> stopped;
 
         public void Play() => playing = true;

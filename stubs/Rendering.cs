@@ -99,9 +99,9 @@ namespace UnityEngine
         }
 
         internal float duration = 5f;
-        public bool isPlaying { get; private set; }
         public MainModule main => new MainModule { duration = duration };
-        public void Play() => isPlaying = true;
+        /// <summary>Nothing is drawn: playing has no state that the scripts read.</summary>
+        public void Play() { }
     }
 
     public class AudioClip : Object
