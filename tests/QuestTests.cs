@@ -128,19 +128,17 @@ public class QuestTests : WorldTest
         QuestData q2 = Quest("q2", true, Obj(ObjectiveType.Reach, "a2"));
         qm.StartQuest(q0);
         qm.ReportArea("a0"); // done on an earlier visit
-        int loads = 0, levelDone = 0;
-        Host.RegisterScene("Level", () =>
+        int endLoads = 0, levelDone = 0;
+        Host.RegisterScene("Level", () => Build("LevelQuestRunner", g =>
         {
-            loads++;
-            Build("LevelQuestRunner", g =>
-            {
-                LevelQuestRunner runner = g.AddComponent<LevelQuestRunner>();
-                runner.quests.AddRange(new[] { q0, q1, q2 });
-                runner.loadSceneOnComplete = true;
-                runner.targetSceneName = "Level"; // re-enters the finished level
-                runner.onLevelCompleted.AddListener(() => levelDone++);
-            });
-        });
+            LevelQuestRunner runner = g.AddComponent<LevelQuestRunner>();
+            runner.quests.AddRange(new[] { q0, q1, q2 });
+            runner.loadSceneOnComplete = true;
+            runner.targetSceneName = "End";
+            runner.onLevelCompleted.AddListener(() => levelDone++);
+        }));
+        Host.RegisterScene("Away", () => { });
+        Host.RegisterScene("End", () => endLoads++);
         Host.Frame();
         Assert.Contains("[LevelQuestRunner] 'Empty' has an empty quests list -- level will not auto-progress.", Logs);
 
@@ -150,13 +148,23 @@ public class QuestTests : WorldTest
         Assert.False(qm.IsActive(q2));
         qm.ReportArea("a1");
         Assert.True(qm.IsActive(q2));
+
+        // Leaves part-way and comes back: q2 resumes.
+        SceneManager.LoadScene("Away");
+        Host.Frames(2);
+        SceneManager.LoadScene("Level");
+        Host.Frames(2);
+        Assert.True(qm.IsActive(q2));
         qm.ReportArea("a2");
         Assert.Equal(1, levelDone);
-        Assert.Contains("[SceneFlow] Loading 'Level'...", Logs);
+        Host.Frames(2);
+        Assert.Equal(1, endLoads);
 
+        // Check: re-entering the finished level fires nothing.
+        SceneManager.LoadScene("Level");
         Host.Frames(3);
-        Assert.Equal(2, loads);
         Assert.Equal(1, levelDone);
+        Assert.Equal(1, endLoads);
     }
 
     [Fact]
