@@ -12,6 +12,7 @@ public class FirstPersonController : MonoBehaviour
     [Header("Gravity Settings")]
     public float gravity = -9.81f;
     public float groundedGravity = -2f;
+    [HideInInspector] public bool isClimbing; // set by a LadderZone while the player is inside it
 
     [Header("Interaction Settings")]
     public float interactionRadius = 3f;
@@ -191,8 +192,12 @@ public class FirstPersonController : MonoBehaviour
 
         Vector3 move = transform.right * moveX + transform.forward * moveZ;
 
-        // Handle ground detection and gravity
-        if (characterController.isGrounded)
+        // Handle ground detection and gravity; a LadderZone moves a climbing player instead.
+        if (isClimbing)
+        {
+            verticalVelocity = 0f;
+        }
+        else if (characterController.isGrounded)
         {
             // A small constant downward push while grounded keeps isGrounded true on the next
             // Move.

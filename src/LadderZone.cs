@@ -4,6 +4,17 @@ public class LadderZone : MonoBehaviour
 {
     public float climbSpeed = 3f;
 
+    void OnTriggerEnter(Collider other) => SetClimbing(other, true);
+    void OnTriggerExit(Collider other) => SetClimbing(other, false);
+
+    // Holds the player's gravity off while it is inside the zone.
+    void SetClimbing(Collider other, bool climbing)
+    {
+        if (!other.CompareTag("Player")) return;
+        FirstPersonController fpc = other.GetComponent<FirstPersonController>();
+        if (fpc != null) fpc.isClimbing = climbing;
+    }
+
     /// <summary>
     /// Called on every physics step while inside the trigger, so movement is scaled by deltaTime
     /// each step.

@@ -76,13 +76,15 @@ public class WorldScriptTests : WorldTest
     [Fact]
     public void Ladder()
     {
-        // A tagged character standing inside the ladder's zone.
-        Zone<LadderZone>("Ladder", new Vector3(0f, 3f, 0f), new Vector3(4f, 6f, 4f));
-        Transform player = Body("Player", new Vector3(-1f, 1f, -1f)).transform;
-        GameObject crate = Body("Crate", new Vector3(1f, 1f, 0f), "Untagged");
+        // The game's player standing inside the ladder's zone, facing through it.
+        Ground();
+        Build("ActionManager", g => g.AddComponent<ActionManager>());
+        Zone<LadderZone>("Ladder", new Vector3(0f, 5f, 0f), new Vector3(4f, 10f, 4f));
+        Transform player = Player(new Vector3(0f, 1f, -2f)).transform;
+        GameObject crate = Body("Crate", new Vector3(1.5f, 1f, 0f), "Untagged");
         Host.Frame();
 
-        // Check: input in the dead zone moves nothing.
+        // Check: input in the dead zone moves nothing up.
         Host.SetAxis("Vertical", 0.05f);
         Host.Frames(10);
         Assert.Equal(1f, player.position.y, 4);
@@ -94,6 +96,18 @@ public class WorldScriptTests : WorldTest
         Host.SetAxis("Vertical", -1f);
         Host.Frames(5);
         Assert.Equal(1.3f, player.position.y, 3);
+
+        // Walking on, it climbs until it leaves the zone at z 2.5, then falls back to the ground.
+        Host.SetAxis("Vertical", 1f);
+        float highest = 0f;
+        for (int i = 0; i < 100; i++)
+        {
+            Host.Frame();
+            highest = System.Math.Max(highest, player.position.y);
+        }
+        Assert.InRange(highest, 3.5f, 4f);
+        Assert.Equal(1f, player.position.y, 3);
+        Assert.True(player.GetComponent<CharacterController>().isGrounded);
     }
 
     [Fact]
