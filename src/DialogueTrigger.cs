@@ -6,6 +6,10 @@ public class DialogueTrigger : MonoBehaviour
     public DialogueData dialogue;
     public GameObject pressEText;
 
+    [Tooltip("String key matched against Talk-type QuestObjective.targetId, reported when this " +
+             "trigger's dialogue ends. Leave empty for plain NPCs that just talk.")]
+    public string talkId;
+
     [Header("On Dialogue Finished (optional)")]
     [Tooltip("Fires once when the LAST line of THIS trigger's dialogue ends. " +
              "Wire reusable actions: SceneFlowManager.LoadSceneByName, " +
@@ -79,9 +83,10 @@ public class DialogueTrigger : MonoBehaviour
     }
 
     // Forwards the one-shot callback fired by DialogueManager.EndDialogue()
-    // when this trigger's dialogue finishes.
+    // when this trigger's dialogue finishes, and reports the talk to the quests.
     void InvokeOnDialogueFinished()
     {
+        QuestManager.Instance?.ReportTalk(talkId);
         onDialogueFinished?.Invoke();
     }
 }

@@ -6,7 +6,7 @@ using UnityEngine;
 /// Central quest progression service. Attach to a dedicated manager GameObject in the
 /// main menu / persistent scene — keeps itself in DDOL.
 ///
-/// Event-driven backbone: ReportItemAdded, ReportArea, ReportKill, ReportBuild.
+/// Event-driven backbone: ReportItemAdded, ReportArea, ReportKill, ReportTalk, ReportBuild.
 /// Auto-wires in OnEnable to PickableObject.OnAnyItemPickedUp — no manual integration
 /// with PlayerInventory required.
 /// </summary>
@@ -160,7 +160,17 @@ public class QuestManager : MonoBehaviour
     public void ReportKill(string enemyId)
     {
         if (string.IsNullOrEmpty(enemyId)) return;
-        DispatchProgress((q, s, i) => TryApplyKill(q, s, i, enemyId));
+        DispatchProgress((q, s, i) => TryApplyKill(q, s, i, ObjectiveType.Kill, enemyId));
+    }
+
+    /// <summary>
+    /// Talk progress: a DialogueTrigger's dialogue ran to its end. Increments the first
+    /// incomplete in-order Talk objective whose targetId matches talkId.
+    /// </summary>
+    public void ReportTalk(string talkId)
+    {
+        if (string.IsNullOrEmpty(talkId)) return;
+        DispatchProgress((q, s, i) => TryApplyKill(q, s, i, ObjectiveType.Talk, talkId));
     }
 
     /// <summary>
@@ -273,13 +283,14 @@ public class QuestManager : MonoBehaviour
         return true;
     }
 
-    private bool TryApplyKill(QuestData quest, QuestState state, int objIndex, string enemyId)
+    // Shared by Kill and Talk: both count one report against a targetId.
+    private bool TryApplyKill(QuestData quest, QuestState state, int objIndex, ObjectiveType type, string targetId)
     {
         if (objIndex < 0 || objIndex >= quest.objectives.Count) return false;
         var obj = quest.objectives[objIndex];
         if (obj == null) return false;
-        if (obj.type != ObjectiveType.Kill) return false;
-        if (obj.targetId != enemyId) return false;
+        if (obj.type != type) return false;
+        if (obj.targetId != targetId) return false;
         if (state.IsObjectiveCompleted(objIndex)) return false;
 
         int required = Mathf.Max(1, obj.requiredAmount);
@@ -291,7 +302,7 @@ public class QuestManager : MonoBehaviour
 
         if (debugLogs)
             Debug.Log($"[QuestManager] '{quest.displayName}' obj[{objIndex}] '{obj.displayLabel}' " +
-                $"{next}/{required} (killed '{enemyId}').", this);
+                $"{next}/{required} ({type} '{targetId}').", this);
         RaiseObjectiveProgressed(quest, objIndex, next, required);
 
         if (quest.objectivesInOrder && state.IsObjectiveCompleted(objIndex))

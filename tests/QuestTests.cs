@@ -1,3 +1,4 @@
+using TMPro;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -172,7 +173,7 @@ public class QuestTests : WorldTest
     {
         QuestManager qm = Manager();
         QuestData q = Quest("r", false, Obj(ObjectiveType.Reach, "gate", 2), Obj(ObjectiveType.Kill, "wolf"),
-            Obj(ObjectiveType.Build, "hut"));
+            Obj(ObjectiveType.Build, "hut"), Obj(ObjectiveType.Talk, "elder"));
         qm.StartQuest(q);
         foreach (string id in new[] { "gate", "" })
             Build(id == "" ? "Blank" : "Gate", g =>
@@ -191,6 +192,24 @@ public class QuestTests : WorldTest
             g.AddComponent<HealthSystem>();
             g.AddComponent<QuestKillReporter>().enemyId = "wolf";
         }).GetComponent<HealthSystem>();
+        GameObject canvas = Canvas();
+        GameObject dialoguePanel = UiChild(canvas, "DialoguePanel");
+        dialoguePanel.SetActive(false);
+        Build("DialogueManager", g =>
+        {
+            DialogueManager m = g.AddComponent<DialogueManager>();
+            m.dialoguePanel = dialoguePanel;
+            m.dialogueText = Text<TextMeshProUGUI>(dialoguePanel, "Line");
+        });
+        foreach (string id in new[] { "", "elder" })
+            Build(id == "" ? "Villager" : "Elder", g =>
+            {
+                g.transform.position = new Vector3(0f, 0f, id == "" ? -10f : 10f);
+                g.AddComponent<BoxCollider>().isTrigger = true;
+                DialogueTrigger t = g.AddComponent<DialogueTrigger>();
+                t.dialogue.sentences = new[] { "Hi" };
+                t.talkId = id;
+            });
         GameObject hut = Host.Prefab("Hut");
         hut.AddComponent<MeshFilter>().sharedMesh = Cube(2f);
         hut.AddComponent<MeshRenderer>();
@@ -218,8 +237,22 @@ public class QuestTests : WorldTest
         wolf.TakeDamage(100f);
         Assert.Equal(1, state.GetProgress(1));
 
+        // Talks each NPC's dialogue to its end: the first Space completes the line, the second ends it.
+        foreach (float z in new[] { -10f, 10f })
+        {
+            player.transform.position = new Vector3(0f, 0f, z);
+            Host.Frame();
+            Host.Tap(KeyCode.E);
+            Host.Tap(KeyCode.Space);
+            Assert.True(dialoguePanel.activeSelf);
+            Assert.Equal(0, state.GetProgress(3)); // Check: only once the dialogue has ended
+            Host.Tap(KeyCode.Space);
+            Assert.False(dialoguePanel.activeSelf);
+        }
+        Assert.Equal(1, state.GetProgress(3)); // Check: the Villager has no talkId
+
         Host.Tap(KeyCode.B);
         Host.Tap(KeyCode.Space);
-        Assert.Equal(new[] { 1, 1, 1 }, state.ProgressPerObjective);
+        Assert.Equal(new[] { 1, 1, 1, 1 }, state.ProgressPerObjective);
     }
 }
