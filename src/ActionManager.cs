@@ -69,6 +69,8 @@ public class ActionManager : MonoBehaviour
 
         // Ensure the coroutine waits for the animation to play out fully
         yield return new WaitForSeconds(remainingDuration);
+        // Disable collider again at the end, so a swing that hit nothing leaves no live weapon behind
+        WeaponHandler.Instance.SetWeaponColliderState(false);
 
         // Once both the animation and collider are done, mark the action as completed
         actionInProgress = false;

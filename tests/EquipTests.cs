@@ -51,6 +51,7 @@ public class EquipTests : WorldTest
         Assert.True(ActionManager.Instance.IsActionInProgress());
         Host.Seconds(0.2f);
         Assert.False(ActionManager.Instance.IsActionInProgress());
+        Assert.False(weapon.enabled); // the swing hit nothing; the collider is off again
 
         // Check: no container -> warning; no animationTrigger -> the click starts nothing.
         Host.Tap(KeyCode.Alpha3);
