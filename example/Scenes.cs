@@ -146,8 +146,12 @@ public static class Scenes
             HotbarManager bar = g.AddComponent<HotbarManager>();
             Host.Wire(bar, "slotPrefab", HotbarSlotPrefab());
             Host.Wire(bar, "slotParent", UiChild(canvas.gameObject, "HotbarSlots", 0f, -400f).transform);
-            Host.Wire(bar, "leftResizeArrow", UiChild(canvas.gameObject, "LeftArrow").transform);
-            Host.Wire(bar, "rightResizeArrow", UiChild(canvas.gameObject, "RightArrow").transform);
+            foreach (string side in new[] { "left", "right" })
+            {
+                GameObject arrow = UiChild(canvas.gameObject, side == "left" ? "LeftArrow" : "RightArrow");
+                Host.Wire(arrow.AddComponent<HotbarResizeArrow>(), "isLeftArrow", side == "left");
+                Host.Wire(bar, side + "ResizeArrow", arrow.transform);
+            }
             Host.Wire(bar, "dragParent", canvas);
             Host.Wire(bar, "minNumOfSlots", minSlots);
             Host.Wire(bar, "maxNumOfSlots", maxSlots);

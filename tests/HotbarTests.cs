@@ -21,13 +21,8 @@ public class HotbarTests : WorldTest
         Scenes.Inventory(1, 3, canvas, null, null, (wood, 7), (stone, 4), (sword, 1));
         HotbarManager bar = Scenes.Hotbar(3, 5, canvas);
         Build("Tester", g => g.AddComponent<HotbarTester>());
-        HotbarResizeArrow Arrow(string name, bool left)
-        {
-            var a = canvas.Find(name).gameObject.AddComponent<HotbarResizeArrow>();
-            Host.Wire(a, "isLeftArrow", left);
-            return a;
-        }
-        HotbarResizeArrow leftArrow = Arrow("LeftArrow", true), rightArrow = Arrow("RightArrow", false);
+        HotbarResizeArrow leftArrow = canvas.Find("LeftArrow").GetComponent<HotbarResizeArrow>();
+        HotbarResizeArrow rightArrow = canvas.Find("RightArrow").GetComponent<HotbarResizeArrow>();
         Transform parent = canvas.Find("HotbarSlots");
         int Count() { Host.Frame(); return parent.childCount; }
         Host.Frame();
