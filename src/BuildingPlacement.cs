@@ -202,6 +202,11 @@ public class BuildingPlacement : MonoBehaviour
 
     Rigidbody ghostRB;
     /// <summary>
+    /// The prefab's colliders that were already disabled and bodies that were already kinematic,
+    /// so placement restores them as they were.
+    /// </summary>
+    HashSet<Component> offInPrefab = new HashSet<Component>();
+    /// <summary>
     /// Blocked while at least one collider that passed IsValidBlocking is still in the overlap set.
     /// </summary>
     bool IsBlocked => overlaps.Count > 0;
@@ -234,6 +239,9 @@ public class BuildingPlacement : MonoBehaviour
 
         HandleRotation();
         UpdateGhostPose();
+
+        // A blocker destroyed while overlapping sends no exit event, so it is dropped here.
+        overlaps.RemoveWhere(c => !c);
 
         // With no inventory at all the preview is not marked as lacking; FinalizePlacement then
         // aborts instead.
@@ -282,11 +290,12 @@ public class BuildingPlacement : MonoBehaviour
         for (int i = 0; i < renderers.Count; i++)
         {
             // Puts the shared materials back before the ghost is destroyed, so the per-ghost
-            // material copies are no longer referenced.
+            // material copies are no longer referenced and can be destroyed.
             if (renderers[i] != null) renderers[i].sharedMaterials = originalMats[i];
         }
         renderers.Clear();
         originalMats.Clear();
+        foreach (var mats in instancedMats) foreach (var m in mats) Destroy(m);
         instancedMats.Clear();
 
         if (ghostRoot != null) Destroy(ghostRoot);
@@ -311,8 +320,9 @@ public class BuildingPlacement : MonoBehaviour
     /// </summary>
     void BeginPlacement()
     {
-        // Clear stale recipe only when the ghost prefab has changed.
-        if (!isPlacing && currentRecipe != null
+        // Clear stale recipe only when the ghost prefab has changed; a recipe without a prefab
+        // builds the current one.
+        if (!isPlacing && currentRecipe != null && currentRecipe.buildingPrefab != null
             && currentRecipe.buildingPrefab != placeablePrefab)
         {
             currentRecipe = null;
@@ -468,6 +478,7 @@ public class BuildingPlacement : MonoBehaviour
         }
         renderers.Clear();
         originalMats.Clear();
+        foreach (var mats in instancedMats) foreach (var m in mats) Destroy(m);
         instancedMats.Clear();
 
         // Detaching with worldPositionStays keeps the final pose, so destroying the root does not
@@ -535,9 +546,11 @@ public class BuildingPlacement : MonoBehaviour
         LayerMask usedMask = (groundMask.value == 0) ? groundFallbackMask : groundMask;
 
         Vector3 p = ghostRoot.transform.position;
-        // The ray starts 1000 units above the ghost so it still finds ground when the ghost is
-        // sunk below the surface. 5000 units of reach covers ground far below as well.
-        Vector3 from = new Vector3(p.x, p.y + 1000f, p.z);
+        Bounds b = ComputeGhostBounds();
+        // The ray starts at the ghost's top or the camera's height, whichever is higher, so it
+        // still finds ground when the ghost is sunk below the surface but passes under a roof
+        // above both. 5000 units of reach covers ground far below as well.
+        Vector3 from = new Vector3(p.x, Mathf.Max(b.max.y, placementCamera.transform.position.y), p.z);
         if (!Physics.Raycast(from, Vector3.down, out RaycastHit hit, 5000f, usedMask.value, QueryTriggerInteraction.Ignore))
         {
             if (debugPlacementLogs)
@@ -546,7 +559,6 @@ public class BuildingPlacement : MonoBehaviour
             return;
         }
 
-        Bounds b = ComputeGhostBounds();
         // A zero-size bounds means nothing to align, so the height is left unchanged.
         if (b.size.sqrMagnitude < 0.0001f) return;
 
@@ -628,25 +640,29 @@ public class BuildingPlacement : MonoBehaviour
         }
         return null;
     }
+    /// <summary>
+    /// A prefab body keeps detecting collisions: the ghost's trigger copies attach to it.
+    /// </summary>
     void DisableOriginalPhysicsForGhost()
     {
-        foreach (var col in ghostModel.GetComponentsInChildren<Collider>(true)) col.enabled = false;
+        offInPrefab.Clear();
+        foreach (var col in ghostModel.GetComponentsInChildren<Collider>(true))
+        {
+            if (!col.enabled) offInPrefab.Add(col);
+            col.enabled = false;
+        }
         foreach (var rb in ghostModel.GetComponentsInChildren<Rigidbody>(true))
         {
+            if (rb.isKinematic) offInPrefab.Add(rb);
             rb.isKinematic = true;
-            rb.detectCollisions = false;
             rb.linearVelocity = Vector3.zero;
         }
     }
 
     void EnablePhysicsOnPlaced(GameObject go)
     {
-        foreach (var col in go.GetComponentsInChildren<Collider>(true)) col.enabled = true;
-        foreach (var rb in go.GetComponentsInChildren<Rigidbody>(true))
-        {
-            rb.isKinematic = false;
-            rb.detectCollisions = true;
-        }
+        foreach (var col in go.GetComponentsInChildren<Collider>(true)) col.enabled = !offInPrefab.Contains(col);
+        foreach (var rb in go.GetComponentsInChildren<Rigidbody>(true)) rb.isKinematic = offInPrefab.Contains(rb);
     }
 
     /// <summary>
@@ -700,7 +716,7 @@ public class BuildingPlacement : MonoBehaviour
     internal void NotifyTriggerExit(Collider other)
     {
         // Removing an entry that was never added is harmless. Colliders destroyed while
-        // overlapping send no exit event and stay in the set.
+        // overlapping send no exit event; Update drops them from the set.
         bool removed = overlaps.Remove(other);
         if (debugPlacementLogs && removed && other != null)
             Debug.Log($"[BuildingPlacement] Overlap CLEARED: '{other.name}' (overlaps={overlaps.Count})", this);
@@ -803,6 +819,12 @@ public class BuildingPlacement : MonoBehaviour
                 if (m.HasProperty("_Surface"))     m.SetFloat("_Surface", 1f);
                 if (m.HasProperty("_SurfaceType")) m.SetFloat("_SurfaceType", 1f);
                 if (m.HasProperty("_AlphaClip"))   m.SetFloat("_AlphaClip", 0f);
+                // The blend and depth state follow the surface type only in the material editor,
+                // so they are set here: premultiplied alpha (One, OneMinusSrcAlpha), no depth write.
+                if (m.HasProperty("_SrcBlend"))    m.SetFloat("_SrcBlend", 1f);
+                if (m.HasProperty("_DstBlend"))    m.SetFloat("_DstBlend", 10f);
+                if (m.HasProperty("_ZWrite"))      m.SetFloat("_ZWrite", 0f);
+                m.EnableKeyword("_SURFACE_TYPE_TRANSPARENT");
                 // 3000 is Unity's Transparent render queue, so the ghost draws after opaque
                 // geometry.
                 m.renderQueue = 3000;

@@ -44,7 +44,10 @@ public class BuildingRecipe : ScriptableObject
         foreach (var c in costs)
         {
             if (c.material == null || c.amount <= 0) continue;
-            if (CountInInventory(inventory, c.material) < c.amount) return false;
+            // Entries for the same material are summed, as TryConsume removes each of them.
+            int needed = 0;
+            foreach (var d in costs) if (d.material == c.material && d.amount > 0) needed += d.amount;
+            if (CountInInventory(inventory, c.material) < needed) return false;
         }
         return true;
     }

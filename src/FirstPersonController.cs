@@ -248,11 +248,11 @@ public class FirstPersonController : MonoBehaviour
         }
         else if (moveX > 0)
         {
-            animator.SetBool("isRunningLeft", true);
+            animator.SetBool("isRunningRight", true);
         }
         else if (moveX < 0)
         {
-            animator.SetBool("isRunningRight", true);
+            animator.SetBool("isRunningLeft", true);
         }
         else
         {

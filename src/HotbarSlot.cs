@@ -172,6 +172,8 @@ public class HotbarSlot : MonoBehaviour,
     // ************************************************************
     public void OnDrop(PointerEventData eventData)
     {
+        // Only left-button drags move items, as in OnBeginDrag.
+        if (eventData.button != PointerEventData.InputButton.Left) return;
         // pointerDrag is the object that began the drag; an inventory drop copies the item without
         // clearing the source.
         InventorySlot inventorySlot = eventData.pointerDrag.GetComponent<InventorySlot>();

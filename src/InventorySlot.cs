@@ -181,6 +181,8 @@ public class InventorySlot : MonoBehaviour, IPointerClickHandler, IBeginDragHand
 
     public void OnDrop(PointerEventData eventData)
     {
+        // Only left-button drags move items, as in OnBeginDrag.
+        if (eventData.button != PointerEventData.InputButton.Left) return;
         // pointerDrag is the source slot's GameObject, since this component is what receives the
         // drag events.
         InventorySlot sourceSlot = eventData.pointerDrag.GetComponent<InventorySlot>();

@@ -76,15 +76,14 @@ public class MainMenuController : MonoBehaviour
                 button.style.backgroundImage = new StyleBackground(normal);
         });
 
-        // Registered in the trickle-down phase and stopped immediately, so only the left button
-        // (0) changes state and the event does not reach the other handlers on the button.
+        // Registered in the trickle-down phase, so the image changes before the button's own click
+        // handling, which still sees the event; only the left button (0) changes state.
         button.RegisterCallback<PointerDownEvent>(evt =>
         {
             if (evt.button != 0)
                 return;
             isPressed = true;
             button.style.backgroundImage = new StyleBackground(pressed);
-            evt.StopImmediatePropagation();
         }, TrickleDown.TrickleDown);
 
         button.RegisterCallback<PointerUpEvent>(evt =>
@@ -98,7 +97,6 @@ public class MainMenuController : MonoBehaviour
                 button.style.backgroundImage = new StyleBackground(hover);
             else
                 button.style.backgroundImage = new StyleBackground(normal);
-            evt.StopImmediatePropagation();
         }, TrickleDown.TrickleDown);
     }
 

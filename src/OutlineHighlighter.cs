@@ -31,6 +31,8 @@ public class OutlineHighlighter : MonoBehaviour
     {
         IndicatorController.OnIndicatorShown += HandleIndicatorShown;
         IndicatorController.OnIndicatorHidden += HandleIndicatorHidden;
+        // Puts back a requested highlight that OnDisable took off.
+        EvaluateHighlightState();
     }
 
     void OnDisable()
@@ -38,7 +40,9 @@ public class OutlineHighlighter : MonoBehaviour
         IndicatorController.OnIndicatorShown -= HandleIndicatorShown;
         IndicatorController.OnIndicatorHidden -= HandleIndicatorHidden;
 
-        // Restores the original layers so a disabled object is not left on the outline layer.
+        // Restores the original layers so a disabled object is not left on the outline layer. The
+        // indicator's events are missed while disabled, so its highlight is dropped too.
+        isEventHighlighted = false;
         if (isCurrentlyHighlighted)
             SetHighlighted(false);
     }

@@ -91,7 +91,7 @@ public class ResourceDropper : MonoBehaviour
         if (!Application.isPlaying)   return;
         // Outer scene is unloading (e.g. switching scenes); their drops
         // would land in the new scene at a stale world position.
-        if (!gameObject.scene.IsValid()) return;
+        if (!gameObject.scene.isLoaded) return;
 
         Drop();
     }
@@ -101,7 +101,7 @@ public class ResourceDropper : MonoBehaviour
         // Both hooks can fire on one object, disable and then destroy; the dropped flag keeps it
         // to a single drop.
         if (!dropOnDisable) return;
-        if (s_appQuitting || !Application.isPlaying) return;
+        if (s_appQuitting || !Application.isPlaying || !gameObject.scene.isLoaded) return;
         Drop();
     }
 

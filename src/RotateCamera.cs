@@ -12,10 +12,10 @@ public class RotateCamera : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // Scaling by deltaTime makes turn speed frame-rate independent: one axis unit held for one
-        // second turns 80 degrees.
-        float mouseXRotation = Input.GetAxis("Mouse X") * MouseRotateSpeed * Time.deltaTime;
-        float mouseYRotation = Input.GetAxis("Mouse Y") * MouseRotateSpeed * Time.deltaTime;
+        // Mouse axes are already per-frame deltas, so the turn needs no deltaTime to be frame-rate
+        // independent: one axis unit turns 80 degrees.
+        float mouseXRotation = Input.GetAxis("Mouse X") * MouseRotateSpeed;
+        float mouseYRotation = Input.GetAxis("Mouse Y") * MouseRotateSpeed;
 
         transform.Rotate(-mouseYRotation, mouseXRotation, 0f);
 

@@ -43,7 +43,7 @@ namespace UnityEngine
         public bool activeSelf => selfActive;
         public bool activeInHierarchy => selfActive && (transformRef.parent == null || transformRef.parent.gameObject.activeInHierarchy);
         public Scene scene => new Scene(transformRef.root.gameObject.sceneData);
-        internal bool IsLive => !destroyed && transformRef.root.gameObject.sceneData is SceneData s && s.loaded;
+        internal bool IsLive => !destroyed && transformRef.root.gameObject.sceneData is SceneData s && s.valid;
 
         public void SetActive(bool value)
         {

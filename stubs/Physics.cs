@@ -146,10 +146,11 @@ namespace UnityEngine
             HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
             static bool HasBody(Collider c) => c is CharacterController || c.attachedRigidbody != null;
+            static bool DetectsCollisions(Collider c) => c.attachedRigidbody is not Rigidbody rb || rb.detectCollisions;
 
             internal void Step(IEnumerable<GameObject> live)
             {
-                Collider[] cs = live.SelectMany(g => g.GetComponents<Collider>()).Where(c => c.Active).ToArray();
+                Collider[] cs = live.SelectMany(g => g.GetComponents<Collider>()).Where(c => c.Active && DetectsCollisions(c)).ToArray();
                 var now = new HashSet<(Collider, Collider)>();
                 for (int i = 0; i < cs.Length; i++)
                     for (int j = i + 1; j < cs.Length; j++)

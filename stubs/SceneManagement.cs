@@ -10,7 +10,8 @@ namespace UnityEngine.SceneManagement
         readonly SceneData data;
         internal Scene(SceneData data) { this.data = data; }
         public string name => data?.name;
-        public bool IsValid() => data != null && data.loaded;
+        public bool IsValid() => data != null && data.valid;
+        public bool isLoaded => data != null && data.loaded;
     }
 
     public static class SceneManager

@@ -72,7 +72,8 @@ namespace UnityEngine.UIElements
             callbacks.Add((typeof(TEventType), evt => callback((TEventType)evt), useTrickleDown == TrickleDown.TrickleDown));
 
         /// <summary>Trickle-down callbacks from the root to this element, then bubble-up ones back to
-        /// the root, until one stops the event; then this element's own default action.</summary>
+        /// the root, until one stops the event; then, unless it was stopped, this element's own
+        /// default action.</summary>
         public void SendEvent(EventBase evt)
         {
             var path = new List<VisualElement>();
@@ -83,7 +84,7 @@ namespace UnityEngine.UIElements
                     if (evt.stopped) break;
                     if (cb.trickle == trickle && cb.type.IsInstanceOfType(evt)) cb.callback(evt);
                 }
-            ExecuteDefaultAction(evt);
+            if (!evt.stopped) ExecuteDefaultAction(evt);
         }
 
         protected virtual void ExecuteDefaultAction(EventBase evt) { }

@@ -26,6 +26,11 @@ public class BuildingTests : WorldTest
         InventoryManager inventory = Inventory(1, 2, Canvas().transform, null, null, (wood, 2));
         Ground();
         Build("Rock", g => g.AddComponent<BoxCollider>().center = new Vector3(1.2f, 0.5f, 5.5f));
+        Build("Roof", g =>
+        {
+            g.transform.position = new Vector3(0f, 4f, 5f);
+            g.AddComponent<BoxCollider>().size = new Vector3(12f, 0.5f, 12f);
+        });
         GameObject cam = Build("Camera", g =>
         {
             g.tag = "MainCamera";
@@ -39,6 +44,8 @@ public class BuildingTests : WorldTest
         thatch.SetColor("_BaseColor", Color.white);
         hut.AddComponent<MeshRenderer>().sharedMaterials = new[] { thatch };
         hut.AddComponent<BoxCollider>().size = Vector3.one * 2f;
+        hut.AddComponent<BoxCollider>().enabled = false;
+        hut.AddComponent<Rigidbody>().isKinematic = true;
         Host.Wire(hut.AddComponent<BuildingQuestId>(), "buildingId", "hut");
         BuildingRecipe recipe = Recipe(hut, (wood, 3));
         var quest = ScriptableObject.CreateInstance<QuestData>();
@@ -49,7 +56,7 @@ public class BuildingTests : WorldTest
         Host.Frame();
         quests.StartQuest(quest);
 
-        // B: the ghost stands on the ground where the crosshair meets it, over the rock.
+        // B: the ghost stands on the ground where the crosshair meets it, under the roof, over the rock.
         Host.Tap(KeyCode.B);
         Host.Frame();
         Transform ghost = Object.FindObjectOfType<GhostTriggerSink>().transform;
@@ -65,8 +72,9 @@ public class BuildingTests : WorldTest
         Host.Tap(KeyCode.Escape);
         Assert.True(ghost == null);
 
-        // A recipe the inventory cannot pay is tinted blocked and cannot be placed.
-        placement.BeginPlacement(recipe);
+        // A recipe the inventory cannot pay is tinted blocked and cannot be placed; one without a
+        // prefab builds the current prefab at its cost.
+        placement.BeginPlacement(Recipe(null, (wood, 3)));
         Host.Frame();
         Assert.Equal(placement.blockedBaseColor, Tint());
         Host.Tap(KeyCode.Space);
@@ -90,7 +98,8 @@ public class BuildingTests : WorldTest
 
         Assert.True(ghost.parent == null && ghost.GetComponent<GhostTriggerSink>() == null);
         Assert.True(ghost.GetComponent<MeshCollider>() == null);
-        Assert.True(ghost.GetComponent<BoxCollider>().enabled);
+        Assert.Equal(new[] { true, false }, ghost.GetComponents<BoxCollider>().Select(c => c.enabled));
+        Assert.True(ghost.GetComponent<Rigidbody>().isKinematic);
         Assert.Same(thatch, ghost.GetComponent<Renderer>().sharedMaterials[0]);
         Assert.Equal(1, inventory.GetBackendSlot(0).Amount);
         Assert.True(quests.IsCompleted(quest));

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 using static Scenes;
 
@@ -97,6 +98,13 @@ public class MiningTests : WorldTest
         }
         Assert.Equal(3, amounts.Count);
         Assert.All(amounts, a => Assert.InRange(a, 2, 4));
+
+        // Leaving the scene destroys a node without dropping into the next one.
+        Build("Boulder", g => Host.Wire(g.AddComponent<ResourceDropper>(), "dropItem", ore));
+        Host.RegisterScene("Cave", () => { });
+        SceneManager.LoadScene("Cave");
+        Host.Frame();
+        Assert.True(Object.FindObjectOfType<PickableObject>() == null);
     }
 
     [Fact]

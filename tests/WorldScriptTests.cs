@@ -193,13 +193,14 @@ public class WorldScriptTests : WorldTest
 
         Host.Frame(); // the roll is dropped
         Assert.Equal(0f, Quaternion.Angle(Quaternion.identity, cam.rotation), 2);
-        // 80 degrees per axis unit-second.
-        Host.SetAxis("Mouse X", 10f);
-        Host.Frames(5);
+        // 80 degrees per axis unit, whatever the frame time.
+        Host.SetAxis("Mouse X", 0.5f);
+        Host.Frame(0.01f);
+        Host.Frame(0.05f);
         Assert.Equal(80f, cam.eulerAngles.y, 2);
         Host.SetAxis("Mouse X", 0f);
-        Host.SetAxis("Mouse Y", 5f);
-        Host.Frames(5);
+        Host.SetAxis("Mouse Y", 0.5f);
+        Host.Frame();
         Assert.Equal(320f, cam.eulerAngles.x, 2);
         Assert.Equal(80f, cam.eulerAngles.y, 2);
         Host.SetAxis("Mouse X", 10f);
