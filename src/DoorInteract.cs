@@ -67,12 +67,12 @@ public class DoorInteract : MonoBehaviour
 
         // Distance is measured between pivots, so a door pivoted at its hinge is judged from the
         // hinge.
-        bool nearly = dist <= interactDistance;
+        bool isNear = dist <= interactDistance;
 
         // The prompt changes only when the near state flips, not on every frame.
-        if (nearly != playerNear)
+        if (isNear != playerNear)
         {
-            playerNear = nearly;
+            playerNear = isNear;
 
             if (interactPrompt != null)
                 interactPrompt.SetActive(playerNear);

@@ -279,10 +279,10 @@ public class InventoryManager : MonoBehaviour
     {
         if (debugInventoryLogs)
         {
-            string nm = itemToAdd != null ? itemToAdd.itemName : "<null>";
+            string itemName = itemToAdd != null ? itemToAdd.itemName : "<null>";
             string iconName = (itemToAdd != null && itemToAdd.itemIcon != null) ? itemToAdd.itemIcon.name : "<null>";
             Debug.Log(
-                $"[Inventory] AddItem called. item='{nm}' icon='{iconName}' " +
+                $"[Inventory] AddItem called. item='{itemName}' icon='{iconName}' " +
                 $"amount={amountToAdd} type={(itemToAdd != null ? itemToAdd.itemType.ToString() : "<null>")} " +
                 $"maxStack={(itemToAdd != null ? itemToAdd.maxStackAmount : 0)}",
                 this);
@@ -361,12 +361,12 @@ public class InventoryManager : MonoBehaviour
 
     public void DropItem(int index)
     {
-        Slot inventorySlot = GetBackendSlot(index);
-        if (inventorySlot == null || inventorySlot.Item == null) return;
+        Slot backendSlot = GetBackendSlot(index);
+        if (backendSlot == null || backendSlot.Item == null) return;
 
-        if (inventorySlot.Item.dropPrefab == null)
+        if (backendSlot.Item.dropPrefab == null)
         {
-            Debug.LogWarning($"Cannot drop '{inventorySlot.Item.itemName}': No Drop Prefab assigned in the ScriptableObject!");
+            Debug.LogWarning($"Cannot drop '{backendSlot.Item.itemName}': No Drop Prefab assigned in the ScriptableObject!");
             return;
         }
 
@@ -377,7 +377,7 @@ public class InventoryManager : MonoBehaviour
         }
 
         GameObject spawnedObject = Instantiate(
-            inventorySlot.Item.dropPrefab, 
+            backendSlot.Item.dropPrefab, 
             dropPoint.position, 
             dropPoint.rotation 
         );
@@ -410,13 +410,13 @@ public class InventoryManager : MonoBehaviour
         if (spawnedObject.TryGetComponent<PickableObject>(out PickableObject pickable))
         {
             // The whole stack is dropped as one pickup carrying the slot's full amount.
-            pickable.itemData = inventorySlot.Item;
-            pickable.amount = inventorySlot.Amount;
+            pickable.itemData = backendSlot.Item;
+            pickable.amount = backendSlot.Amount;
         }
 
         // The slot is cleared only after the item and amount have been copied onto the spawned
         // pickup.
-        inventorySlot.Clear();
-        uiSlots[index].UpdateVisuals(inventorySlot);
+        backendSlot.Clear();
+        uiSlots[index].UpdateVisuals(backendSlot);
     }
 }
