@@ -9,7 +9,7 @@ public enum ObjectiveType
     Kill = 1,      // enemy killed
     Reach = 2,     // enter a QuestAreaTrigger
     Talk = 3,      // talk via a DialogueTrigger
-    Build = 4,     // building placed -- PlacementController hook
+    Build = 4,     // building placed -- BuildingPlacement hook
 }
 
 /// <summary>
@@ -18,7 +18,7 @@ public enum ObjectiveType
 /// - Kill    → targetId + requiredAmount
 /// - Reach   → targetId                    (matches QuestAreaTrigger.areaId)
 /// - Talk    → targetId                    (matches a DialogueTrigger id)
-/// - Build   → targetId + requiredAmount   (matches BuildingData.buildingId on PlacementController confirm)
+/// - Build   → targetId + requiredAmount   (matches BuildingQuestId.BuildingId on BuildingPlacement confirm)
 /// </summary>
 [Serializable]
 public class QuestObjective

@@ -8,7 +8,7 @@ using UnityEngine;
 ///
 /// Event-driven backbone: ReportItemAdded, ReportArea, ReportKill, ReportTalk, ReportBuild.
 /// Auto-wires in OnEnable to PickableObject.OnAnyItemPickedUp — no manual integration
-/// with PlayerInventory required.
+/// with InventoryManager required.
 /// </summary>
 public class QuestManager : MonoBehaviour
 {
@@ -160,7 +160,7 @@ public class QuestManager : MonoBehaviour
     public void ReportKill(string enemyId)
     {
         if (string.IsNullOrEmpty(enemyId)) return;
-        DispatchProgress((q, s, i) => TryApplyKill(q, s, i, ObjectiveType.Kill, enemyId));
+        DispatchProgress((q, s, i) => TryApplyKillOrTalk(q, s, i, ObjectiveType.Kill, enemyId));
     }
 
     /// <summary>
@@ -170,13 +170,13 @@ public class QuestManager : MonoBehaviour
     public void ReportTalk(string talkId)
     {
         if (string.IsNullOrEmpty(talkId)) return;
-        DispatchProgress((q, s, i) => TryApplyKill(q, s, i, ObjectiveType.Talk, talkId));
+        DispatchProgress((q, s, i) => TryApplyKillOrTalk(q, s, i, ObjectiveType.Talk, talkId));
     }
 
     /// <summary>
-    /// Build progress: PlacementController committed a building. Increments the first
+    /// Build progress: BuildingPlacement committed a building. Increments the first
     /// incomplete in-order Build objective whose targetId matches buildingId
-    /// (= BuildingData.buildingId on the committed BuildableObject). placedObject reserved
+    /// (= BuildingQuestId.BuildingId on the committed building). placedObject reserved
     /// for future param-typed objectives (specific building variant, scale, etc.) — current
     /// signature ignores it inside TryApplyBuild.
     /// </summary>
@@ -284,7 +284,7 @@ public class QuestManager : MonoBehaviour
     }
 
     // Shared by Kill and Talk: both count one report against a targetId.
-    private bool TryApplyKill(QuestData quest, QuestState state, int objIndex, ObjectiveType type, string targetId)
+    private bool TryApplyKillOrTalk(QuestData quest, QuestState state, int objIndex, ObjectiveType type, string targetId)
     {
         if (objIndex < 0 || objIndex >= quest.objectives.Count) return false;
         var obj = quest.objectives[objIndex];
