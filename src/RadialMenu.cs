@@ -341,7 +341,7 @@ public class RadialMenu : MonoBehaviour
 
     private void DetermineSelectedSegment()
     {
-        Vector2 mousePos = (Vector2)Input.mousePosition;
+        Vector2 mousePos = Input.mousePosition;
         Vector2 center = new Vector2(Screen.width / 2f, Screen.height / 2f);
         Vector2 rawDirection = mousePos - center;
 
