@@ -504,10 +504,10 @@ public class BuildingPlacement : MonoBehaviour
         {
             // The quest report is sent only after the placing state is reset, and only for models
             // that carry a non-empty building id, including one on an inactive child.
-            BuildingQuestId sid = placed.GetComponentInChildren<BuildingQuestId>(true);
-            if (sid != null && !string.IsNullOrEmpty(sid.BuildingId))
+            BuildingQuestId buildingQuestId = placed.GetComponentInChildren<BuildingQuestId>(true);
+            if (buildingQuestId != null && !string.IsNullOrEmpty(buildingQuestId.BuildingId))
             {
-                QuestManager.Instance?.ReportBuild(sid.BuildingId, placed);
+                QuestManager.Instance?.ReportBuild(buildingQuestId.BuildingId, placed);
             }
         }
     }
