@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.Serialization;
+using UnityEngine.Rendering;
 using System.Collections.Generic;
 
 /// <summary>
@@ -820,14 +821,13 @@ public class BuildingPlacement : MonoBehaviour
                 if (m.HasProperty("_SurfaceType")) m.SetFloat("_SurfaceType", 1f);
                 if (m.HasProperty("_AlphaClip"))   m.SetFloat("_AlphaClip", 0f);
                 // The blend and depth state follow the surface type only in the material editor,
-                // so they are set here: premultiplied alpha (One, OneMinusSrcAlpha), no depth write.
-                if (m.HasProperty("_SrcBlend"))    m.SetFloat("_SrcBlend", 1f);
-                if (m.HasProperty("_DstBlend"))    m.SetFloat("_DstBlend", 10f);
+                // so they are set here: premultiplied alpha, no depth write.
+                if (m.HasProperty("_SrcBlend"))    m.SetFloat("_SrcBlend", (float)BlendMode.One);
+                if (m.HasProperty("_DstBlend"))    m.SetFloat("_DstBlend", (float)BlendMode.OneMinusSrcAlpha);
                 if (m.HasProperty("_ZWrite"))      m.SetFloat("_ZWrite", 0f);
                 m.EnableKeyword("_SURFACE_TYPE_TRANSPARENT");
-                // 3000 is Unity's Transparent render queue, so the ghost draws after opaque
-                // geometry.
-                m.renderQueue = 3000;
+                // The Transparent render queue draws the ghost after opaque geometry.
+                m.renderQueue = (int)RenderQueue.Transparent;
                 m.EnableKeyword("_ALPHAPREMULTIPLY_ON");
             }
         }

@@ -131,3 +131,9 @@ namespace UnityEngine
         }
     }
 }
+
+namespace UnityEngine.Rendering
+{
+    public enum BlendMode { One = 1, OneMinusSrcAlpha = 10 }
+    public enum RenderQueue { Transparent = 3000 }
+}
